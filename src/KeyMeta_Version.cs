@@ -46,9 +46,9 @@ namespace KeyCzarSharp {
 			return new Dictionary<string, object>() {
 				{ "name", name },
 				{ "purpose", purpose.ToString() },
-				{ "type", keytype.ToString() },
+				{ "type", keytype.Name },
 				{ "encrypted", encrypted.ToString() },
-				{ "versions", versions.Values.Select(s=>s.ToString()).ToList() }
+				{ "versions", versions.Values.Select(s=>s.ToString().FromJSON()).ToList() }
 			}.ToJSON();
 			
 		}
