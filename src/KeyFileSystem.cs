@@ -25,12 +25,22 @@ namespace KeyCzarSharp {
 
 	public class EncryptedReader : Reader {
 		private Reader reader;
+		private Crypter crypter;
+
+		/// <summary>
+		/// Key files read by reader are decrypted by crypter; the metadata is read as it is.
+		/// </summary>
+		public EncryptedReader(Reader reader, Crypter crypter) {
+			this.reader = reader;
+			this.crypter = crypter;
+		}
+
 		public string GetMetadata() {
 			return reader.GetMetadata();
 		}
 
 		public string GetKey(int version) {
-			return String.Empty;
+			return crypter.Decrypt(reader.GetKey(version));
 		}
 	}
 }

@@ -34,12 +34,15 @@ namespace KeyCzarSharp {
 		public abstract string GetHash();
 		
 		/// <summary>
-		/// Only RSA_PUB is handled; any other type name throws NotImplementedException.
+		/// Only RSA_PUB and AES are handled; any other type name throws NotImplementedException.
 		/// </summary>
 		public static Key ReadKey(KeyType kt, string key_json) {
 			switch (kt.Name) {
 				case "RSA_PUB":
 					return RSAPublicKey.Read(key_json);
+					
+				case "AES":
+					return AESKey.Read(key_json);
 					
 				default:
 					throw new NotImplementedException("This keytype has not been implemented");
@@ -124,6 +127,46 @@ namespace KeyCzarSharp {
 		/// </summary>
 		public override bool Verify(byte[] data, byte[] signature) {
 			return emsa.VerifySignature(Util.Hash(data), signature);
+		}
+	}
+
+	public class AESKey : Key {
+		private byte[] aeskey;
+		private byte[] hmackey;
+
+		public AESKey(byte[] aeskey, byte[] hmackey) : base(KeyType.GetType("AES")) {
+			this.aeskey = aeskey;
+			this.hmackey = hmackey;
+		}
+
+		/// <summary>
+		/// Expects "aesKeyString" and an "hmacKey" object with "hmacKeyString", both web-safe Base64.
+		/// </summary>
+		public static AESKey Read(string key_json) {
+			Dictionary<string, object> aes = key_json.FromJSON();
+			Dictionary<string, object> hmac = (Dictionary<string, object>)aes["hmacKey"];
+			return new AESKey(Util.Decode(aes["aesKeyString"].ToString()), Util.Decode(hmac["hmacKeyString"].ToString()));
+		}
+
+		/// <summary>
+		/// Key id is the first KEY_HASH_SIZE (4) bytes of the prefix hash of the AES and HMAC key bytes.
+		/// </summary>
+		public override string GetHash() {
+			return Util.Encode(Util.PrefixHash(aeskey, hmackey).Take(Keyczar.KEY_HASH_SIZE).ToArray());
+		}
+
+		/// <summary>
+		/// signature must be the HMAC-SHA1 of data under the HMAC key.
+		/// </summary>
+		public override bool Verify(byte[] data, byte[] signature) {
+			return new HMACSHA1(hmackey).ComputeHash(data).SequenceEqual(signature);
+		}
+
+		/// <summary>
+		/// ciphertext is the 16-byte IV, then AES-CBC with PKCS#7 padding.
+		/// </summary>
+		public byte[] Decrypt(byte[] ciphertext) {
+			return Aes.Create().CreateDecryptor(aeskey, ciphertext.Take(16).ToArray()).TransformFinalBlock(ciphertext, 16, ciphertext.Length - 16);
 		}
 	}
 }

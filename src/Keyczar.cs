@@ -4,6 +4,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Net;
 using System.IO;
+using System.Text;
 using KeyCzarSharp.Extensions;
 
 namespace KeyCzarSharp {
@@ -142,6 +143,28 @@ namespace KeyCzarSharp {
 			byte[] rest = (from x in sig.Skip(5) select x).ToArray();
 
 			return key.Verify(list.ToArray(), rest);
+		}
+	}
+
+	public class Crypter : Keyczar {
+		public Crypter(Reader reader) : base(reader) { }
+
+		public override bool IsAcceptablePurpose(KeyPurpose purpose) {
+			return purpose == KeyPurpose.DECRYPT_AND_ENCRYPT;
+		}
+
+		/// <summary>
+		/// Ciphertext layout is HEADER_SIZE (5) header bytes, the IV and AES-CBC ciphertext, then the
+		/// 20-byte HMAC-SHA1 of all before it. Throws if the HMAC does not match.
+		/// </summary>
+		public string Decrypt(string ciphertext) {
+			byte[] data = Util.Decode(ciphertext);
+			AESKey key = (AESKey)ParseHeader(data.Take(Keyczar.HEADER_SIZE).ToArray());
+			byte[] signed = data.Take(data.Length - 20).ToArray();
+			if (!key.Verify(signed, data.Skip(signed.Length).ToArray()))
+				throw new Exception("HMAC does not match");
+
+			return Encoding.UTF8.GetString(key.Decrypt(signed.Skip(Keyczar.HEADER_SIZE).ToArray()));
 		}
 	}
 

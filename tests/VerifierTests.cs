@@ -10,7 +10,15 @@ namespace KeyCzarSharp.Tests {
 			return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "testdata", name);
 		}
 
-		static readonly byte[] hello = Encoding.UTF8.GetBytes("hello world");
+		public static string CopyKeySet(string name) {
+			string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+			Directory.CreateDirectory(dir);
+			foreach (string file in Directory.GetFiles(Data(name)))
+				File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
+			return dir;
+		}
+
+		public static readonly byte[] hello = Encoding.UTF8.GetBytes("hello world");
 
 		[Fact]
 		public void VerifiesBothVersionsAndRejectsOtherData() {
@@ -40,11 +48,8 @@ namespace KeyCzarSharp.Tests {
 		[InlineData("\"ACTIVE\"", "\"PRIMARY\"", typeof(Exception))]
 		[InlineData("\"RSA_PUB\"", "\"DSA_PUB\"", typeof(NotImplementedException))]
 		public void LoadRefusesBadMetadata(string from, string to, Type expected) {
-			string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-			Directory.CreateDirectory(dir);
-			foreach (string name in new[] { "1", "2" })
-				File.Copy(Path.Combine(Data("verify"), name), Path.Combine(dir, name));
-			File.WriteAllText(Path.Combine(dir, "meta"), File.ReadAllText(Path.Combine(Data("verify"), "meta")).Replace(from, to));
+			string dir = CopyKeySet("verify");
+			File.WriteAllText(Path.Combine(dir, "meta"), File.ReadAllText(Path.Combine(dir, "meta")).Replace(from, to));
 
 			Assert.IsType(expected, Record.Exception(() => new Verifier(new FileReader(dir))));
 			Directory.Delete(dir, true);
