@@ -169,7 +169,9 @@ namespace KeyCzarSharp {
 	}
 
 	public class Util {
-		public static SHA1 SHA = SHA1.Create();
+		public static SHA1 SHA {
+			get { return SHA1.Create(); }
+		}
 
 		/// <summary>
 		/// Accepts web-safe Base64 with or without padding and ignores spaces. A length of 1 mod 4

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using Xunit;
 
@@ -26,6 +27,13 @@ namespace KeyCzarSharp.Tests {
 			Assert.True(verifier.Verify(hello, File.ReadAllText(Data("sig.1"))));
 			Assert.True(verifier.Verify(hello, File.ReadAllText(Data("sig.2"))));
 			Assert.False(verifier.Verify(Encoding.UTF8.GetBytes("hello world!"), File.ReadAllText(Data("sig.1"))));
+		}
+
+		[Fact]
+		public void VerifiesOnManyThreadsAtOnce() {
+			Verifier verifier = Verifier.Read(Data("verify"));
+			string sig = File.ReadAllText(Data("sig.1"));
+			Assert.True(Enumerable.Range(0, 500).AsParallel().All(i => verifier.Verify(hello, sig)));
 		}
 
 		[Fact]
