@@ -11,7 +11,7 @@ namespace KeyCzarSharp {
 	public abstract class Key {
 		private KeyType keytype;
 		private string keystring;
-		private int keysize;
+		protected int keysize;
 		
 		public string KeyString {
 			get { return keystring; }
@@ -63,7 +63,6 @@ namespace KeyCzarSharp {
 	}
 
 	public class RSAPublicKey : PublicKey {
-		private int keysize;
 		private RSACryptoServiceProvider csp;
 		private RSAPKCS1SignatureDeformatter emsa;
 
