@@ -32,7 +32,7 @@ namespace KeyCzarSharp {
 			{ "DSA_PRIV", new KeyType("DSA_PRIV", 2, new List<int>() { 1024 }, 48) },
 			{ "DSA_PUB", new KeyType("DSA_PUB", 3, new List<int>() { 1024 }, 48) },
 			{ "RSA_PRIV", new KeyType("RSA_PRIV", 4, new List<int>() { 2048, 4096, 1024, 768, 512 }, 256) },
-			{ "RSA_PUB", new KeyType("RSA_PUB", 4, new List<int>() { 2048, 4096, 1024, 768, 512 }, 256) }
+			{ "RSA_PUB", new KeyType("RSA_PUB", 5, new List<int>() { 2048, 4096, 1024, 768, 512 }, 256) }
 		};
 
 		private List<int> sizes;
