@@ -107,9 +107,7 @@ namespace KeyCzarSharp {
 			RSACryptoServiceProvider rsacsp = new RSACryptoServiceProvider(int.Parse(rsa["size"].ToString()));
 			rsacsp.ImportParameters(rsaparams);
 
-			object csp = rsacsp;
-
-			return new RSAPublicKey(csp, int.Parse(rsa["size"].ToString()), parms);			
+			return new RSAPublicKey(rsacsp, int.Parse(rsa["size"].ToString()), parms);			
 		}
 
 		/// <summary>
@@ -117,8 +115,8 @@ namespace KeyCzarSharp {
 		/// and exponent. It must match the bytes after the version byte in signature headers.
 		/// </summary>
 		public override string GetHash() {
-			byte[] prefixhash = Util.PrefixHash((byte[])Util.TrimBytes((byte[])parms["modulus"]), (byte[])Util.TrimBytes((byte[])parms["publicExponent"]));
-			return Util.Encode((from h in prefixhash select h).Take(Keyczar.KEY_HASH_SIZE).ToArray());
+			byte[] prefixhash = Util.PrefixHash(Util.TrimBytes((byte[])parms["modulus"]), Util.TrimBytes((byte[])parms["publicExponent"]));
+			return Util.Encode(prefixhash.Take(Keyczar.KEY_HASH_SIZE).ToArray());
 		}
 
 		/// <summary>

@@ -31,7 +31,7 @@ namespace KeyCzarSharp {
 		/// Returns a fresh list, so changes to it do not reach the metadata.
 		/// </summary>
 		public List<KeyVersion> Versions {
-			get { return versions.Values.AsQueryable<KeyVersion>().ToList(); }
+			get { return versions.Values.ToList(); }
 		}
 		
 		public KeyMetadata(string name, KeyPurpose purpose, KeyType keytype, bool encrypted) {
@@ -132,12 +132,11 @@ namespace KeyCzarSharp {
 		
 		public static KeyVersion Read(string json) {
 			Dictionary<string, object> dict = json.FromJSON();
-			KeyVersion kv = new KeyVersion(
+			return new KeyVersion(
 				int.Parse(dict["versionNumber"].ToString()), 
 				(KeyStatus)Enum.Parse(typeof(KeyStatus), dict["status"].ToString()),
 				bool.Parse(dict["exportable"].ToString())
 			);
-			return kv;
 		}
 	}
 }

@@ -81,11 +81,11 @@ namespace KeyCzarSharp {
 		/// re-encoded as unpadded web-safe Base64 to match the keysbyhash keys.
 		/// </summary>
 		public Key ParseHeader(byte[] header) {
-			int version = System.Convert.ToInt32(header[0]);
-			if (version != (int)VERSION)
+			int version = header[0];
+			if (version != VERSION)
 				throw new BadVersionException(version);
 
-			string hash = Util.Encode((from x in header.Skip(1).Take(header.Length) select x).ToArray());
+			string hash = Util.Encode(header.Skip(1).ToArray());
 			
 			return GetKey(hash);
 		}
@@ -133,14 +133,14 @@ namespace KeyCzarSharp {
 			byte[] sig = Util.Decode(signature);
 
 			List<byte> list = data.ToList();
-			list.Add((byte)0);
+			list.Add(0);
 
-			byte[] header = (from x in sig.Take(Keyczar.HEADER_SIZE) select x).ToArray();
+			byte[] header = sig.Take(Keyczar.HEADER_SIZE).ToArray();
 			if (sig.Length < Keyczar.HEADER_SIZE)
 				throw new ShortSignatureException(sig.Length);
 
 			Key key = ParseHeader(header);
-			byte[] rest = (from x in sig.Skip(5) select x).ToArray();
+			byte[] rest = sig.Skip(5).ToArray();
 
 			return key.Verify(list.ToArray(), rest);
 		}
@@ -227,12 +227,9 @@ namespace KeyCzarSharp {
 		/// single zero byte, never an empty array.
 		/// </summary>
 		public static byte[] TrimBytes(byte[] bytestotrim) {
-			byte[] noleadingnulls = (from b in bytestotrim
-									 select b).SkipWhile(s => s == 0).ToArray();
+			byte[] noleadingnulls = bytestotrim.SkipWhile(s => s == 0).ToArray();
 			if (noleadingnulls.Length == 0) {
-				byte[] ret = new byte[1] ;
-				ret[0] = (byte)0;
-				return ret;
+				return new byte[1];
 			}
 			else 
 				return noleadingnulls;
@@ -249,7 +246,7 @@ namespace KeyCzarSharp {
 			byte[] hashid = new byte[]{48, 33, 48, 9, 6, 5, 43, 14, 3, 2, 26, 5, 0, 4, 20};
 			byte[] hash = Util.Hash(data);
 
-			ret.Add((byte)1);
+			ret.Add(1);
 			for (int i = 0; i < modulus_size/8 - hashid.Length - hash.Length - 3; i++)
 				ret.Add(255);
 			ret.Add(0);
