@@ -140,7 +140,7 @@ namespace KeyCzarSharp {
 				throw new ShortSignatureException(sig.Length);
 
 			Key key = ParseHeader(header);
-			byte[] rest = sig.Skip(5).ToArray();
+			byte[] rest = sig.Skip(Keyczar.HEADER_SIZE).ToArray();
 
 			return key.Verify(list.ToArray(), rest);
 		}
