@@ -11,6 +11,6 @@ namespace KeyCzarSharp {
 	/// Carries the version byte that was received.
 	/// </summary>
 	class BadVersionException : Exception {
-		public BadVersionException(int length) : base("Bad version:" + length) {}
+		public BadVersionException(int version) : base("Bad version:" + version) {}
 	}
 }
